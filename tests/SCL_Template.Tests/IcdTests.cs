@@ -1,0 +1,106 @@
+using System.IO;
+using System.Xml;
+using SCL_Template;
+using Xunit;
+
+namespace SCL_Template.Tests
+{
+    public class IcdTests
+    {
+        // Job 1
+        [Fact]
+        public void Init_ReadsHeaderDevicesAndGooseBlocks_AndReportsFileErrors()
+        {
+            UserICD icd = TestData.Icd();
+            Assert.Equal("IED1 [GW1\\Maker]", icd.IED.ToString());
+            Assert.Equal("Test IED", icd.IED.Desc);
+            Assert.Empty(icd.MiltiIEDList);
+            Assert.Equal(2, icd.DeviceList.Count);
+            Assert.Equal(1, icd.GoCB.GseList.Count);
+            Assert.False(icd.IsChange);
+
+            Assert.Equal("ICD file is not defined", new UserICD().Init());
+            Assert.Equal("ICD Template file is not defined", new Template().Init());
+            UserICD missing = new UserICD();
+            missing.IcdFile = Path.Combine(Path.GetDirectoryName(icd.IcdFile), "none.icd");
+            Assert.Contains("none.icd", missing.Init());
+        }
+
+        // Job 1: with several IEDs the paths follow the first one
+        [Fact]
+        public void Init_WithTwoIeds_ListsBothAndWorksOnTheFirst()
+        {
+            string File1 = TestData.Copy("IED1.icd");
+            XmlDocument doc = new XmlDocument();
+            doc.Load(File1);
+            XmlNode ied = doc.DocumentElement["IED"];
+            XmlNode ied2 = ied.CloneNode(true);
+            ied2.Attributes["name"].Value = "IED2";
+            ied2.SelectSingleNode("*/*/*[@inst='LD1']").Attributes["inst"].Value = "LD9";
+            doc.DocumentElement.InsertBefore(ied2, ied);
+            doc.Save(File1);
+
+            UserICD icd = new UserICD();
+            icd.IcdFile = File1;
+            Assert.Equal("", icd.Init());
+            Assert.Equal(new[] { "IED2", "IED1" }, icd.MiltiIEDList.ConvertAll(x => x.Name));
+            Assert.Equal("IED2", icd.IED.Name);
+            Assert.NotNull(icd.FindDevice("LD9"));
+            Assert.Null(icd.FindDevice("LD1"));
+        }
+
+        // Job 7
+        [Fact]
+        public void CheckRenameDeleteAddDO_WorkOnEveryLNOfTheSharedType()
+        {
+            UserICD icd = TestData.Icd();
+            XmlNode mod = TestData.DOI(icd, "LD0", "GGIO", "Mod");
+            Assert.Equal("The data object Mod is mandatory and cannot be changed", icd.CheckDOName(mod, false, false));
+            XmlNode ind1 = TestData.DOI(icd, "LD0", "GGIO", "Ind1");
+            Assert.Equal("A data object with this name already exists in the logical node type", icd.CheckDOName(ind1, "Ind2", false));
+            Assert.Equal("", icd.CheckDOName(ind1, "Ind9", false));
+
+            string Error = null;
+            Assert.Equal(2, icd.RenameDO(ind1, "Ind9", ref Error));
+            Assert.Equal("", Error);
+            Assert.NotNull(TestData.Type(icd, "scl:LNodeType[@id='GGIO_T']/scl:DO[@name='Ind9']"));
+            Assert.NotNull(TestData.DOI(icd, "LD1", "GGIO", "Ind9"));
+            Assert.NotNull(TestData.LN(icd, "LD1", "GGIO").SelectSingleNode("scl:DataSet/scl:FCDA[@doName='Ind9']", icd.IcdNsMgr));
+            Assert.True(icd.DataSetsHaveDO(TestData.DOI(icd, "LD1", "GGIO", "Ind9")));
+
+            string Log = "";
+            Assert.Equal(2, icd.DeleteDO(TestData.DOI(icd, "LD0", "GGIO", "Ind9"), ref Log));
+            Assert.StartsWith("Deleted: (DOI) Ind9 (LN)", Log);
+            Assert.Null(TestData.DOI(icd, "LD1", "GGIO", "Ind9"));
+            Assert.Null(TestData.LN(icd, "LD1", "GGIO").SelectSingleNode("scl:DataSet", icd.IcdNsMgr));
+            Assert.Null(TestData.Type(icd, "scl:LNodeType[@id='GGIO_T']/scl:DO[@name='Ind9']"));
+
+            // Ind1 comes back from the template before Ind2, with its data set and report
+            Template tpl = TestData.IcdTemplate();
+            XmlNode TplDOI = TestData.DOI(tpl, "LD0", "GGIO", "Ind1");
+            Log = "";
+            Assert.Equal(2, icd.AddDO(TestData.LN(icd, "LD0", "GGIO"), ref TplDOI, tpl, ref Log));
+            Assert.Equal(2, Log.Split('\n').Length - 1);
+            Assert.Equal("Ind2", TestData.DOI(icd, "LD1", "GGIO", "Ind1").NextSibling.Attributes["name"].Value);
+            Assert.Equal("Ind2", TestData.Type(icd, "scl:LNodeType[@id='GGIO_T']/scl:DO[@name='Ind1']").NextSibling.Attributes["name"].Value);
+            Assert.NotNull(TestData.LN(icd, "LD1", "GGIO").SelectSingleNode("scl:ReportControl[@datSet='DSG']", icd.IcdNsMgr));
+            Assert.True(icd.DataSetsHaveDO(TestData.DOI(icd, "LD1", "GGIO", "Ind1")));
+        }
+
+        // Job 7: a DO of a shared type asks before it is deleted; No gives ExitInfo
+        [Fact]
+        public void CheckDOName_ForSharedType_AsksAndHonoursNo()
+        {
+            UserICD icd = TestData.Icd();
+            XmlNode ind1 = TestData.DOI(icd, "LD0", "GGIO", "Ind1");
+            using (DialogAnswer Answer = new DialogAnswer("No"))
+            {
+                Assert.Equal(BaseICD.ExitInfo, icd.CheckDOName(ind1, true, true));
+                Assert.Equal("Question", Answer.Caption);
+            }
+            Assert.Equal("", icd.CheckDOName(ind1, true, false));
+            Assert.Equal("The data object is not found in the data type templates",
+                icd.CheckDOName(icd.IcdShort.CreateElement("DOI", icd.NameSpace), false, false));
+        }
+    }
+}

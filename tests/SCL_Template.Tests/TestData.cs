@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using SCL_Template;
+
+namespace SCL_Template.Tests
+{
+    /// <summary>
+    /// Copies of the sample files in Data/, each in a new folder, loaded as the program loads them.
+    /// </summary>
+    static class TestData
+    {
+        public static string Copy(string FileName)
+        {
+            string Dir = Path.Combine(Path.GetTempPath(), "scl_test_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Dir);
+            string Target = Path.Combine(Dir, FileName);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", FileName), Target);
+            return Target;
+        }
+
+        public static UserICD Icd()
+        {
+            UserICD icd = new UserICD();
+            icd.IcdFile = Copy("IED1.icd");
+            string Error = icd.Init();
+            if (Error != "") throw new Exception(Error);
+            return icd;
+        }
+
+        public static Template IcdTemplate()
+        {
+            Template tpl = new Template();
+            tpl.IcdFile = Copy("IED1.icd");
+            string Error = tpl.Init();
+            if (Error != "") throw new Exception(Error);
+            return tpl;
+        }
+
+        public static WinConfig Wc()
+        {
+            WinConfig wc = new WinConfig();
+            wc.XmlFile = Copy("WinConfig.xml");
+            string Error = wc.Init();
+            if (Error != "") throw new Exception(Error);
+            return wc;
+        }
+
+        public static System.Xml.XmlNode LN(BaseICD icd, string LdInst, string LnClass)
+        {
+            return icd.FindLNode(icd.FindDevice(LdInst), LnClass == "LLN0" ? "" : "1", LnClass);
+        }
+
+        public static System.Xml.XmlNode DOI(BaseICD icd, string LdInst, string LnClass, string Name)
+        {
+            return LN(icd, LdInst, LnClass).SelectSingleNode("scl:DOI[@name='" + Name + "']", icd.IcdNsMgr);
+        }
+
+        public static System.Xml.XmlNode Type(BaseICD icd, string Path)
+        {
+            return icd.DataTypeNode.SelectSingleNode("/" + Path, icd.IcdNsMgr);
+        }
+    }
+
+    /// <summary>
+    /// Answers the next Yes/No MessageBox of this thread by clicking the named button, and keeps
+    /// its caption. The dialog needs a display (xvfb-run on a machine without one).
+    /// </summary>
+    sealed class DialogAnswer : IDisposable
+    {
+        private readonly Timer Clock = new Timer { Interval = 100 };
+        public string Caption;
+
+        public DialogAnswer(string Button)
+        {
+            Clock.Tick += (s, e) =>
+            {
+                Form Dialog = Application.OpenForms.Cast<Form>().FirstOrDefault();
+                if (Dialog == null) return;
+                Clock.Stop();
+                Caption = Dialog.Text;
+                Dialog.Controls.OfType<Button>().First(b => b.Text == Button).PerformClick();
+            };
+            Clock.Start();
+        }
+
+        public void Dispose()
+        {
+            Clock.Dispose();
+        }
+    }
+}
