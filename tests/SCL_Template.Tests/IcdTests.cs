@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using SCL_Template;
 using Xunit;
@@ -101,6 +103,59 @@ namespace SCL_Template.Tests
             Assert.Equal("", icd.CheckDOName(ind1, true, false));
             Assert.Equal("The data object is not found in the data type templates",
                 icd.CheckDOName(icd.IcdShort.CreateElement("DOI", icd.NameSpace), false, false));
+        }
+        // Job 10
+        [Fact]
+        public void LGOStoGoSub_AddsRenumbersAndRemovesLgosNodes()
+        {
+            UserICD icd = TestData.Icd();
+            icd.LGOStoGoSub(3);
+            Assert.Equal(3, icd.LGOSCount());
+            icd.RemoveLGOS(1);
+            XmlNodeList lgos = icd.DeviceList[0].SelectNodes("scl:LN[@lnClass='LGOS']", icd.IcdNsMgr);
+            Assert.Equal(new[] { "1", "2" }, lgos.Cast<XmlNode>().Select(x => x.Attributes["inst"].Value));
+            Assert.Equal("0;0;0;0;0;4096", lgos[0].SelectSingleNode("scl:DOI[@name='St']/scl:DAI", icd.IcdNsMgr).Attributes["sAddr"].Value);
+            Assert.Equal("0;0;0;0;0;4100", lgos[1].SelectSingleNode("scl:DOI[@name='St']/scl:DAI", icd.IcdNsMgr).Attributes["sAddr"].Value);
+            Assert.All(lgos[1].SelectNodes("scl:DataSet/scl:FCDA", icd.IcdNsMgr).Cast<XmlNode>(),
+                x => Assert.Equal("2", x.Attributes["lnInst"].Value));
+            Assert.Equal(1, icd.DataTypeNode.SelectNodes("/scl:LNodeType[@id='LGOS_Type']", icd.IcdNsMgr).Count);
+            Assert.Equal(1, icd.DataTypeNode.SelectNodes("/scl:DOType[@id='LGOS_SPS']", icd.IcdNsMgr).Count);
+
+            icd.LGOStoGoSub(1);
+            Assert.Equal(1, icd.LGOSCount());
+            Assert.NotNull(icd.DeviceList[0].SelectSingleNode("scl:LN[@lnClass='LGOS' and @inst='1']", icd.IcdNsMgr));
+        }
+
+        // Job 11
+        [Fact]
+        public void GooseObjectDescriptions_ComeFromTheReferenceTypesAndTheIcd()
+        {
+            DataTypeTemplates dtt = new DataTypeTemplates();
+            Assert.Equal("", dtt.Init());
+            List<DoTypeForGooseObject> types = dtt.GetDoTypeList();
+            Assert.Equal(new[] { "SPS", "DPS", "INS", "MV" }, types.Select(x => x.cdc));
+            DoTypeForGooseObject mv = types[3];
+            Assert.Equal("MX", mv.fc);
+
+            GoObj_params obj = new GoObj_params();
+            new WCGOOSE(TestData.Wc()).FillObject(dtt, mv, ref obj);
+            Assert.Equal("MV." + obj.DoName, obj.Comment);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(obj.FcdaXml);
+            Assert.Equal("MV", doc.DocumentElement.Attributes["cdc"].Value);
+            Assert.Equal("FLOAT32", doc.SelectSingleNode("DO/DA[@name='mag']/BDA[@name='f' and @dchg='true']/@bType").Value);
+
+            UserICD icd = TestData.Icd();
+            GoObj_params hz = new GoObj_params();
+            hz.DoName = "Hz";
+            hz.DaName = "mag.f";
+            Assert.Equal("<DO name=\"Hz\" cdc=\"MV\" daName=\"mag.f\" bType=\"FLOAT32\" dchg=\"true\" />",
+                icd.GetExtendedDoType("LD0", "MMXU", "1", ref hz));
+            Assert.Equal("FLOAT32", hz.bType);
+            hz.DaName = "";
+            hz.fc = "ST";
+            Assert.DoesNotContain("mag", icd.GetDoXml(ref hz, TestData.Type(icd, "scl:DOType[@id='MV_T']")));
+            Assert.Equal("", icd.GetExtendedDoType("LD0", "MMXU", "3", ref hz));
         }
     }
 }

@@ -1,0 +1,36 @@
+using SCL_Template;
+using Xunit;
+
+namespace SCL_Template.Tests
+{
+    public class Cli850Tests
+    {
+        // Job 28
+        [Fact]
+        public void Cli850_WithoutSection_UsesTheDefault_AndCreateCli850WritesIt()
+        {
+            WinConfig wc = TestData.Wc();
+            Assert.Null(wc.GetCli850());
+            WCCli850 cli = new WCCli850(wc);
+            string Ied = "", Ip = "", Domain = "", U = "", UScale = "", I = "", IScale = "", F = "", FScale = "", Phi = "", PhiScale = "", Q = "", QScale = "";
+            cli.GetMMXU(ref Ied, ref Ip, ref Domain, ref U, ref UScale, ref I, ref IScale, ref F, ref FScale, ref Phi, ref PhiScale, ref Q, ref QScale);
+            Assert.Equal("0.0.0.0|LD0|MMXU1.PhV|1.0|MMXU1.A|MMXU1.Hz|MMXU1.PF|MMXU1.TotVAr",
+                string.Join("|", Ip, Domain, U, UScale, I, F, Phi, Q));
+            string Tap = "", OrIdent = "";
+            cli.GetYTLC(ref Ied, ref Ip, ref Domain, ref Tap, ref OrIdent);
+            Assert.Equal("ATCC1.TapChg", Tap);
+
+            cli.SetGeneral(true, false, false, false, false, false, false);
+            Assert.Equal("", wc.CreateCli850(cli.xCli850));
+            Assert.Equal("NTP", WinConfig.GetAttrib(wc.GetCli850().PreviousSibling, "type"));
+            Assert.Equal("", wc.Save());
+
+            WinConfig saved = new WinConfig();
+            saved.XmlFile = wc.XmlFile;
+            Assert.Equal("", saved.Init());
+            bool Using = false, Yltc = true, Interpret = true, InvPhi = true, InvCos = true, Freq = true, UsedPhi = true;
+            new WCCli850(saved).GetGeneral(ref Using, ref Yltc, ref Interpret, ref InvPhi, ref InvCos, ref Freq, ref UsedPhi);
+            Assert.Equal(new[] { true, false, false, false, false, false, false }, new[] { Using, Yltc, Interpret, InvPhi, InvCos, Freq, UsedPhi });
+        }
+    }
+}
