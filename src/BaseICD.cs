@@ -684,16 +684,14 @@ namespace SCL_Template
                 XmlNode DA = null;
                 try
                 {
-                    // These paths begin with a slash, so they search from the document root and
-                    // not under doType.
-                    DA = doType.SelectSingleNode("/scl:DA[@name='SBOw']", this.IcdNsMgr);
+                    DA = doType.SelectSingleNode("scl:DA[@name='SBOw']", this.IcdNsMgr);
                 }
                 catch { }
                 if (DA == null)
                 {
                     try
                     {
-                        DA = doType.SelectSingleNode("/scl:DA[@name='dataNs']", this.IcdNsMgr);
+                        DA = doType.SelectSingleNode("scl:DA[@name='dataNs']", this.IcdNsMgr);
                     }
                     catch { }
                     if (DA != null)
@@ -709,7 +707,7 @@ namespace SCL_Template
                     XmlNode DA = null;
                     try
                     {
-                        DA = doType.SelectSingleNode("/scl:DA[@name='SBOw']", this.IcdNsMgr);
+                        DA = doType.SelectSingleNode("scl:DA[@name='SBOw']", this.IcdNsMgr);
                     }
                     catch { }
                     if (DA == null)

@@ -503,8 +503,7 @@ namespace SCL_Template
         if (xLDev != null) MMSDomain = IEDName + BaseICD.GetAttrib(xLDev, "inst");
 
         XmlNode xLN;
-        // Looks up by name, while SetYTLC_2 creates the DO with id TapChg and the client DO name.
-        xLN = SelectSingleNode(xRemote, "IED/AccessPoint/Server/LDevice/LN/DO[@name='TapChg']");
+        xLN = SelectSingleNode(xRemote, "IED/AccessPoint/Server/LDevice/LN/DO[@id='TapChg']");
         if (xLN != null) BaseICD.SetAttrib2(xCli850, xLN, "orIdent", Originator);
 
       }
