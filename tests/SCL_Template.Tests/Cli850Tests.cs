@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
 using SCL_Template;
 using Xunit;
 
@@ -31,6 +34,30 @@ namespace SCL_Template.Tests
             bool Using = false, Yltc = true, Interpret = true, InvPhi = true, InvCos = true, Freq = true, UsedPhi = true;
             new WCCli850(saved).GetGeneral(ref Using, ref Yltc, ref Interpret, ref InvPhi, ref InvCos, ref Freq, ref UsedPhi);
             Assert.Equal(new[] { true, false, false, false, false, false, false }, new[] { Using, Yltc, Interpret, InvPhi, InvCos, Freq, UsedPhi });
+        }
+
+        // Job 31
+        [Fact]
+        public void Yltc_BuiltFromTheClientIcd_KeepsTheOriginator()
+        {
+            UserICD icd = TestData.Icd();
+            XmlNode atcc = TestData.LN(icd, "LD0", "ATCC");
+            List<XmlNode> TapDOs = icd.FillServerYLTC("ATCC_T");
+            Assert.Equal("TapCtl", BaseICD.GetAttrib(TapDOs.Single(), "name"));
+            WCCli850 cli = new WCCli850(TestData.Wc());
+            cli.SetYTLC_2(icd, icd.FindDevice("LD0"), atcc, "TapCtl", icd.GetDoTypeNode("BSC_T"));
+
+            string Ied = "", Ip = "", Domain = "", Tap = "", OrIdent = "";
+            cli.GetYTLC(ref Ied, ref Ip, ref Domain, ref Tap, ref OrIdent);
+            Assert.Equal("IED1|127.0.0.1|IED1LD0|ATCC1.TapCtl|", string.Join("|", Ied, Ip, Domain, Tap, OrIdent));
+            XmlNode TapDO = cli.GetServerYLTC().SelectSingleNode("IED/AccessPoint/Server/LDevice/LN/DO");
+            Assert.Equal("direct-with-normal-security|BSC", BaseICD.GetAttrib(TapDO, "ctlModel") + "|" + BaseICD.GetAttrib(TapDO, "cdc"));
+            Assert.Equal(new[] { "valWTr", "q" }, TapDO.ChildNodes.Cast<XmlNode>().Select(x => BaseICD.GetAttrib(x, "name")));
+
+            cli.SetYTLC_1("IED7", "127.0.0.2", "Operator", ref Domain);
+            Assert.Equal("IED7LD0", Domain);
+            cli.GetYTLC(ref Ied, ref Ip, ref Domain, ref Tap, ref OrIdent);
+            Assert.Equal("IED7|127.0.0.2|IED7LD0|ATCC1.TapCtl|Operator", string.Join("|", Ied, Ip, Domain, Tap, OrIdent));
         }
     }
 }

@@ -104,6 +104,28 @@ namespace SCL_Template.Tests
             Assert.Equal("The data object is not found in the data type templates",
                 icd.CheckDOName(icd.IcdShort.CreateElement("DOI", icd.NameSpace), false, false));
         }
+        // Job 8
+        [Fact]
+        public void ControlModels_PickTypesOfTheSameCdcByTheirServices()
+        {
+            UserICD icd = TestData.Icd();
+            XmlNode pos = TestData.DOI(icd, "LD0", "CSWI", "Pos");
+            Assert.Equal("DPC", icd.FindDOType(pos));
+            Assert.Equal("DPC_Ns", icd.GetDOTypeId(pos, "DPC"));
+            Assert.Equal("SPC_Dir", icd.GetDOTypeId(pos, "SPC"));
+            Assert.Equal("", icd.GetDOTypeId(pos, "BSC_X"));
+
+            Assert.Equal(new[] { "DPC_SBOw" }, icd.FindDOType_for_CtlModel("sbo-with-enhanced-security", "DPC_SBOw").Cast<string>());
+            Assert.Empty(icd.FindDOType_for_CtlModel("sbo-with-normal-security", "DPC_SBOw"));
+            Assert.Equal(new[] { "DPC_SBOw", "DPC_Dir", "DPC_Ns" }, icd.FindDOType_for_CtlModel("direct-with-normal-security", "DPC_SBOw").Cast<string>());
+            Assert.Empty(icd.FindDOType_for_CtlModel("status-only", "DPC_SBOw"));
+
+            Assert.True(icd.SetDOTypeId(pos, "DPC_Dir"));
+            Assert.Equal("DPC_Dir", BaseICD.GetAttrib(TestData.Type(icd, "scl:LNodeType[@id='CSWI_T']/scl:DO[@name='Pos']"), "type"));
+            Assert.Equal(5, icd.Enum_CtlModel().ChildNodes.Count);
+            Assert.Equal("operate-many", icd.Enum_SboClass().LastChild.InnerText);
+        }
+
         // Job 10
         [Fact]
         public void LGOStoGoSub_AddsRenumbersAndRemovesLgosNodes()
