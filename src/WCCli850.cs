@@ -385,8 +385,6 @@ namespace SCL_Template
       }
       else
       {
-        // Clearing here drops the old IP and mask, so the checks below always find none and add
-        // defaults alongside any copied P elements.
         xCom_src2.RemoveAll();
       }
       NODENAME = "SubNetwork";
@@ -419,6 +417,7 @@ namespace SCL_Template
           xAddress.AppendChild(xCreP);
         }
       }
+      xConnAP.AppendChild(xAddress);
       if (GetNetMask(xRemoteServer) == null)
       {
         XmlNode xMask = xCli850.CreateElement("P");
@@ -437,7 +436,6 @@ namespace SCL_Template
         xIP.InnerText = "0.0.0.0";
         xAddress.AppendChild(xIP);
       }
-      xConnAP.AppendChild(xAddress);
 
     }
 

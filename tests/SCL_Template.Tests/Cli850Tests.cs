@@ -50,6 +50,7 @@ namespace SCL_Template.Tests
             string Ied = "", Ip = "", Domain = "", Tap = "", OrIdent = "";
             cli.GetYTLC(ref Ied, ref Ip, ref Domain, ref Tap, ref OrIdent);
             Assert.Equal("IED1|127.0.0.1|IED1LD0|ATCC1.TapCtl|", string.Join("|", Ied, Ip, Domain, Tap, OrIdent));
+            Assert.Equal(2, cli.GetServerYLTC().SelectNodes("Communication/SubNetwork/ConnectedAP/Address/P").Count);
             XmlNode TapDO = cli.GetServerYLTC().SelectSingleNode("IED/AccessPoint/Server/LDevice/LN/DO");
             Assert.Equal("direct-with-normal-security|BSC", BaseICD.GetAttrib(TapDO, "ctlModel") + "|" + BaseICD.GetAttrib(TapDO, "cdc"));
             Assert.Equal(new[] { "valWTr", "q" }, TapDO.ChildNodes.Cast<XmlNode>().Select(x => BaseICD.GetAttrib(x, "name")));
