@@ -8,7 +8,7 @@ namespace SCL_Template.Tests
 {
     public class Cli850Tests
     {
-        // Job 28
+        // Jobs 28 and 29
         [Fact]
         public void Cli850_WithoutSection_UsesTheDefault_AndCreateCli850WritesIt()
         {
@@ -34,6 +34,36 @@ namespace SCL_Template.Tests
             bool Using = false, Yltc = true, Interpret = true, InvPhi = true, InvCos = true, Freq = true, UsedPhi = true;
             new WCCli850(saved).GetGeneral(ref Using, ref Yltc, ref Interpret, ref InvPhi, ref InvCos, ref Freq, ref UsedPhi);
             Assert.Equal(new[] { true, false, false, false, false, false, false }, new[] { Using, Yltc, Interpret, InvPhi, InvCos, Freq, UsedPhi });
+        }
+
+        // Jobs 12 and 30: the MMXU server built from the client ICD's MMXU node, then the old-style settings
+        [Fact]
+        public void Mmxu_BuiltFromTheClientIcd()
+        {
+            UserICD icd = TestData.Icd();
+            XmlNode Mmxu = icd.FindLNodeMMXU(icd.FindDevice("LD0"), "1");
+            Assert.Null(icd.FindLNodeMMXU(icd.FindDevice("LD0"), "3"));
+            Assert.Null(icd.FillServerMMXU("NONE_T"));
+            XmlNode Hz = icd.FillServerMMXU(BaseICD.GetAttrib(Mmxu, "lnType")).Cast<XmlNode>().Single(x => BaseICD.GetAttrib(x, "type") == "MV_T");
+            Assert.Empty(icd.FillServerYLTC("MMXU_T"));
+
+            WCCli850 cli = new WCCli850(TestData.Wc());
+            WCCli850.DO_MMXU Freq = new WCCli850.DO_MMXU();
+            Freq.Name = "Hz";
+            Freq.DoName = BaseICD.GetAttrib(Hz, "name");
+            Freq.ScaleFactor = "0.01";
+            Freq.DoTypeNode = icd.GetDoTypeNode("MV_T");
+            cli.SetMMXU_2(icd, icd.FindDevice("LD0"), Mmxu, new List<WCCli850.DO_MMXU> { Freq });
+
+            string Ied = "", Ip = "", Domain = "", U = "", UScale = "", I = "", IScale = "", F = "", FScale = "", Phi = "", PhiScale = "", Q = "", QScale = "";
+            cli.GetMMXU(ref Ied, ref Ip, ref Domain, ref U, ref UScale, ref I, ref IScale, ref F, ref FScale, ref Phi, ref PhiScale, ref Q, ref QScale);
+            Assert.Equal("IED1|127.0.0.1|IED1LD0|MMXU1.Hz|0.01|", string.Join("|", Ied, Ip, Domain, F, FScale, U));
+            XmlNode FreqDO = cli.GetServerMMXU().SelectSingleNode("IED/AccessPoint/Server/LDevice/LN/DO[@id='Hz']");
+            Assert.Equal("MV|f", BaseICD.GetAttrib(FreqDO, "cdc") + "|" + BaseICD.GetAttrib(FreqDO.SelectSingleNode("DA[@name='mag']/BDA"), "name"));
+
+            cli.SetMMXU_1("IED7", "127.0.0.2", "1", "1", "0.1", "1", "1", ref Domain);
+            cli.GetMMXU(ref Ied, ref Ip, ref Domain, ref U, ref UScale, ref I, ref IScale, ref F, ref FScale, ref Phi, ref PhiScale, ref Q, ref QScale);
+            Assert.Equal("IED7|127.0.0.2|IED7LD0|MMXU1.Hz|0.1", string.Join("|", Ied, Ip, Domain, F, FScale));
         }
 
         // Job 31

@@ -51,6 +51,110 @@ namespace SCL_Template.Tests
             Assert.Null(icd.FindDevice("LD1"));
         }
 
+        // Job 2
+        [Fact]
+        public void New_FromTemplate_KeepsTheFirstDeviceAndItsFirstLNs()
+        {
+            Template tpl = TestData.IcdTemplate();
+            string NewFile = Path.Combine(Path.GetDirectoryName(tpl.IcdFile), "new.icd");
+            UserICD icd = new UserICD();
+            Assert.Equal("ICD file is not defined", icd.New(tpl, "", true));
+            Assert.Equal("", icd.New(tpl, NewFile, true));
+            Assert.Equal(NewFile, icd.IcdFile);
+            Assert.Equal(1, icd.GetLDevice_List().Count);
+            Assert.Null(icd.FindLNodeMMXU(icd.FindDevice("LD0"), "2"));
+            Assert.NotNull(icd.FindLNodeMMXU(icd.FindDevice("LD0"), "1"));
+            Assert.False(icd.IsChange);
+            Assert.Contains("inst=\"LD0\"", File.ReadAllText(NewFile));
+            Assert.DoesNotContain("inst=\"LD1\"", File.ReadAllText(NewFile));
+        }
+
+        // Job 3: the saved file has the self-GOOSE marker, no FCDA of a deleted DOI in a GOOSE data set, and fresh limits
+        [Fact]
+        public void Save_MarksSelfGoose_DropsDeadGooseFcdas_AndCountsServices()
+        {
+            UserICD icd = TestData.Icd();
+            string Log = "";
+            icd.DeleteDO(TestData.DOI(icd, "LD0", "GGIO", "Ind1"), ref Log);
+            Assert.True(icd.IsChange);
+            Assert.Equal("", icd.Save());
+            Assert.False(icd.IsChange);
+
+            UserICD saved = new UserICD();
+            saved.IcdFile = icd.IcdFile;
+            Assert.Equal("", saved.Init());
+            Assert.NotNull(saved.xIsSelfGOOSE());
+            XmlNode ds1 = TestData.LN(saved, "LD0", "LLN0").SelectSingleNode("scl:DataSet[@name='DS1']", saved.IcdNsMgr);
+            Assert.Equal(new[] { "Ind2" }, ds1.ChildNodes.Cast<XmlNode>().Select(x => BaseICD.GetAttrib(x, "doName")));
+            Assert.Equal(1, TestData.LN(saved, "LD1", "LLN0").SelectNodes("scl:DataSet/scl:FCDA[@doName='Ind1']", saved.IcdNsMgr).Count);
+            XmlNode Services = saved.GetServices();
+            Assert.Equal("2|1|3", string.Join("|", BaseICD.GetAttrib(Services["ConfDataSet"], "max"),
+                BaseICD.GetAttrib(Services["ConfDataSet"], "maxAttributes"), BaseICD.GetAttrib(Services["ConfReportControl"], "max")));
+            Assert.NotNull(TestData.Type(saved, "scl:LNodeType[@id='GGIO_T']"));
+            Assert.Equal("ICD file is not defined", new UserICD().Save());
+        }
+
+        // Job 4
+        [Fact]
+        public void RemoveTypes_DropsTypesNoDeviceUses()
+        {
+            UserICD icd = TestData.Icd();
+            icd.RemoveLNodeTypes(icd.GetLDevice_List());
+            Assert.Equal(new[] { "LLN0_T", "GGIO_T", "CSWI_T", "MMXU_T", "ATCC_T" },
+                icd.DataTypeNode.SelectNodes("/scl:LNodeType/@id", icd.IcdNsMgr).Cast<XmlNode>().Select(x => x.Value));
+            icd.RemoveDOTypes();
+            Assert.Equal(new[] { "INC_Mod", "SPS_T", "DPC_SBOw", "MV_T", "BSC_T" },
+                icd.DataTypeNode.SelectNodes("/scl:DOType/@id", icd.IcdNsMgr).Cast<XmlNode>().Select(x => x.Value));
+        }
+
+        // Job 5
+        [Fact]
+        public void IEDRefresh_RenamesTheIedAndTellsSubscribers()
+        {
+            UserICD icd = TestData.Icd();
+            string Told = null;
+            icd.IEDRefreshEvent += Name => Told = Name;
+            Assert.Equal("", icd.IEDRefresh("IED9", "Renamed"));
+            Assert.Equal("IED9", Told);
+            XmlNode Ied = icd.IcdShort.SelectSingleNode("/scl:SCL/scl:IED", icd.IcdNsMgr);
+            Assert.Equal("IED9|Renamed", BaseICD.GetAttrib(Ied, "name") + "|" + BaseICD.GetAttrib(Ied, "desc"));
+            Assert.Equal("IED9", BaseICD.GetAttrib(icd.GetCommunication().SelectSingleNode("*/scl:ConnectedAP", icd.IcdNsMgr), "iedName"));
+        }
+
+        // Job 6
+        [Fact]
+        public void Edition_SetsAndClearsTheVersionAttributes()
+        {
+            UserICD icd = TestData.Icd();
+            Assert.Equal("1", icd.Edition);
+            icd.Edition = "2";
+            string Version = "", Revision = "", Restrictions = "";
+            Assert.Equal("2", icd.GetEdition(ref Version, ref Revision, ref Restrictions));
+            Assert.Equal("2007|B|", Version + "|" + Revision + "|" + Restrictions);
+            XmlNode Ied = icd.IcdShort.SelectSingleNode("/scl:SCL/scl:IED", icd.IcdNsMgr);
+            Assert.Equal("2007", BaseICD.GetAttrib(Ied, "originalSclVersion"));
+            icd.Edition = "1";
+            Assert.Equal("1", icd.GetEdition(ref Version, ref Revision, ref Restrictions));
+            Assert.Equal("2003", Version);
+            Assert.Null(Ied.Attributes["originalSclRevision"]);
+        }
+
+        // Job 9
+        [Fact]
+        public void DaiValues_AreReadSetCreatedAndDeleted()
+        {
+            UserICD icd = TestData.Icd();
+            XmlNode pos = TestData.DOI(icd, "LD0", "CSWI", "Pos");
+            Assert.Equal("sbo-with-enhanced-security", icd.GetDAIVal_for_DOI(pos, "ctlModel"));
+            Assert.True(icd.SetDAIVal_for_DOI(pos, "ctlModel", "direct-with-normal-security"));
+            Assert.Equal("direct-with-normal-security", icd.GetDAIVal_for_DOI(pos, "ctlModel"));
+            Assert.True(icd.SetDAIVal_for_DOI(pos, "sboTimeout", "30"));
+            Assert.Equal("30|Set", icd.GetDAIVal_for_DOI(pos, "sboTimeout") + "|" + BaseICD.GetAttrib(icd.FindDAI(pos, "sboTimeout"), "valKind"));
+            icd.DelDAI(pos, "sboTimeout");
+            Assert.Null(icd.FindDAI(pos, "sboTimeout"));
+            Assert.Equal("", icd.GetDAIVal_for_DOI(pos, "sboTimeout"));
+        }
+
         // Job 7
         [Fact]
         public void CheckRenameDeleteAddDO_WorkOnEveryLNOfTheSharedType()
