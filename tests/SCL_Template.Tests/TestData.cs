@@ -22,20 +22,20 @@ namespace SCL_Template.Tests
 
         public static UserICD Icd()
         {
-            UserICD icd = new UserICD();
-            icd.IcdFile = Copy("IED1.icd");
-            string Error = icd.Init();
-            if (Error != "") throw new Exception(Error);
-            return icd;
+            return Loaded(new UserICD());
         }
 
         public static Template IcdTemplate()
         {
-            Template tpl = new Template();
-            tpl.IcdFile = Copy("IED1.icd");
-            string Error = tpl.Init();
+            return Loaded(new Template());
+        }
+
+        private static T Loaded<T>(T icd) where T : BaseICD
+        {
+            icd.IcdFile = Copy("IED1.icd");
+            string Error = icd.Init();
             if (Error != "") throw new Exception(Error);
-            return tpl;
+            return icd;
         }
 
         public static WinConfig Wc()
