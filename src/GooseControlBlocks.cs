@@ -619,7 +619,7 @@ namespace SCL_Template
                 {
                     // Checks data set names across the whole document, unlike the new-block case,
                     // which looks at the target device only.
-                    bDSdouble = Icd.IcdShort.SelectNodes(DS_SELECT, Icd.IcdNsMgr).Count > 1;
+                    bDSdouble = Icd.IcdShort.SelectNodes("//" + DS_SELECT, Icd.IcdNsMgr).Count > 1;
                 }
 
                 if (bDSdouble)

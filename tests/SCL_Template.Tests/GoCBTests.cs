@@ -146,6 +146,14 @@ namespace SCL_Template.Tests
             Assert.True(icd.GoCB.CheckNewNames(ref Doubles, "LD0", "GCB1", "DS1", icd.GoCB.GseList[0]));
             Assert.True(icd.GoCB.CheckNewNames(ref Doubles, "LD0", "GCB2", "DS3", null));
             Assert.Equal("", Doubles);
+
+            // editing: a block given the data set name of another block of its device
+            New("LD0", "GCB2", "DS3");
+            GoCB cb = Filled("GCB2 [LD0]");
+            cb.DSName = "DS1";
+            Assert.True(icd.GoCB.SaveGoCB(cb));
+            Assert.False(icd.GoCB.CheckNewNames(ref Doubles, "LD0", "GCB2", "DS1", cb.GSE));
+            Assert.Equal("  DataSet Name - 'DS1'\nfor Device Name 'LD0'", Doubles);
         }
 
         // Job 19: valWTr members are each followed by q, and rows already there are refused
