@@ -286,7 +286,7 @@ namespace SCL_Template
 
         public static string LN_NameForView(XmlNode Node)
         {
-            if (BaseICD.GetAttrib(Node, "name") == "LN0")
+            if (Node.LocalName == "LN0")
             {
                 return BaseICD.tagLN0 + BaseICD.GetAttrib(Node, "desc") + " (" + BaseICD.GetAttrib(Node, "lnClass") + ")";
             }
@@ -1268,7 +1268,7 @@ namespace SCL_Template
                     this.IcdNsMgr);
                     // When the template has no ReportControl for the dataset, SecondReport is null
                     // and ImportNode throws.
-                    FirstReport = this.IcdShort.ImportNode(SecondReport, false);
+                    FirstReport = this.IcdShort.ImportNode(SecondReport, true);
                     // The report block goes right after its dataset, which sits first in the LN
                     // when it was newly created.
                     xLN.InsertAfter(FirstReport, FirstDataSet);
@@ -1398,8 +1398,6 @@ namespace SCL_Template
                 // Insert new DO in UserDoc in good position
                 XmlNode NewDo = this.IcdShort.ImportNode(TplDo, true);
                 XmlNode NextDo = TplDo.NextSibling;
-                // When the template DO is last in its type, the method appends and returns 1
-                // without adding DOIs to the other LNs of the type.
                 if (NextDo == null)
                 {
                     LNodeType.AppendChild(NewDo);
@@ -1425,46 +1423,46 @@ namespace SCL_Template
                     {
                         LNodeType.InsertBefore(NewDo, NextDo);
                     }
-                    string lnClass = GetAttrib(xLN, "lnClass");
-                    string sLn = "scl:LN";
-                    if (lnClass == "LLN0")
-                    {
-                        sLn += "0";
-                    }
-                    XmlNodeList DOListForLNodes = null;
-                    try
-                    {
-                        DOListForLNodes = this.IcdShort.SelectNodes(this.Path_LDevice + "/" + sLn
-                            + "[@lnType='" + lnType
-                            + "' and @lnClass='" + lnClass + "']"
-                                , this.IcdNsMgr);
-                    }
-                    catch
-                    {
-                    }
-
-                    // SelectNodes returns an empty list, not null, on no match; a failing query
-                    // leaves the list null and this line throws.
-                    int Count = DOListForLNodes.Count;
-                    if (Count == 1)
-                    {
-                        this.CreateDOIfromTemplate(ref xTemplDOI, TemplateDoc, xLN);
-                        sMessage += SCL_Template.Resources.TemplateResource.Log_Added + DOI_NameForView(xTemplDOI) + BaseICD.LN_NameForView(xLN)
-                            + BaseICD.Device_NameForView(xLN.ParentNode) + "\r\n";
-                    }
-                    else
-                    {
-                        // Every LN that shares the type gets the new DOI, since adding the DO to
-                        // the type affects all of them; the log gets one line for each.
-                        foreach (XmlNode xpLn in DOListForLNodes)
-                        {
-                            this.CreateDOIfromTemplate(ref xTemplDOI, TemplateDoc, xpLn);
-                            sMessage += SCL_Template.Resources.TemplateResource.Log_Added + DOI_NameForView(xTemplDOI) + BaseICD.LN_NameForView(xpLn)
-                                + BaseICD.Device_NameForView(xpLn.ParentNode) + "\r\n";
-                        }
-                    }
-                    return Count;
                 }
+                string lnClass = GetAttrib(xLN, "lnClass");
+                string sLn = "scl:LN";
+                if (lnClass == "LLN0")
+                {
+                    sLn += "0";
+                }
+                XmlNodeList DOListForLNodes = null;
+                try
+                {
+                    DOListForLNodes = this.IcdShort.SelectNodes(this.Path_LDevice + "/" + sLn
+                        + "[@lnType='" + lnType
+                        + "' and @lnClass='" + lnClass + "']"
+                            , this.IcdNsMgr);
+                }
+                catch
+                {
+                }
+
+                // SelectNodes returns an empty list, not null, on no match; a failing query
+                // leaves the list null and this line throws.
+                int Count = DOListForLNodes.Count;
+                if (Count == 1)
+                {
+                    this.CreateDOIfromTemplate(ref xTemplDOI, TemplateDoc, xLN);
+                    sMessage += SCL_Template.Resources.TemplateResource.Log_Added + DOI_NameForView(xTemplDOI) + BaseICD.LN_NameForView(xLN)
+                        + BaseICD.Device_NameForView(xLN.ParentNode) + "\r\n";
+                }
+                else
+                {
+                    // Every LN that shares the type gets the new DOI, since adding the DO to
+                    // the type affects all of them; the log gets one line for each.
+                    foreach (XmlNode xpLn in DOListForLNodes)
+                    {
+                        this.CreateDOIfromTemplate(ref xTemplDOI, TemplateDoc, xpLn);
+                        sMessage += SCL_Template.Resources.TemplateResource.Log_Added + DOI_NameForView(xTemplDOI) + BaseICD.LN_NameForView(xpLn)
+                            + BaseICD.Device_NameForView(xpLn.ParentNode) + "\r\n";
+                    }
+                }
+                return Count;
             }
             // else Add DO In DOI
             this.CreateDOIfromTemplate(ref xTemplDOI, TemplateDoc, xLN);

@@ -189,8 +189,17 @@ namespace SCL_Template.Tests
             Assert.Equal(2, Log.Split('\n').Length - 1);
             Assert.Equal("Ind2", TestData.DOI(icd, "LD1", "GGIO", "Ind1").NextSibling.Attributes["name"].Value);
             Assert.Equal("Ind2", TestData.Type(icd, "scl:LNodeType[@id='GGIO_T']/scl:DO[@name='Ind1']").NextSibling.Attributes["name"].Value);
-            Assert.NotNull(TestData.LN(icd, "LD1", "GGIO").SelectSingleNode("scl:ReportControl[@datSet='DSG']", icd.IcdNsMgr));
+            Assert.Equal("2", BaseICD.GetAttrib(TestData.LN(icd, "LD1", "GGIO").SelectSingleNode("scl:ReportControl[@datSet='DSG']/scl:RptEnabled", icd.IcdNsMgr), "max"));
             Assert.True(icd.DataSetsHaveDO(TestData.DOI(icd, "LD1", "GGIO", "Ind1")));
+
+            // Mod, the last DO of the type both LN0s share, comes back to both, logged as LN0
+            icd.DeleteDO(TestData.DOI(icd, "LD0", "LLN0", "Mod"), ref Log);
+            XmlNode TplMod = TestData.DOI(tpl, "LD0", "LLN0", "Mod");
+            Log = "";
+            Assert.Equal(2, icd.AddDO(TestData.LN(icd, "LD0", "LLN0"), ref TplMod, tpl, ref Log));
+            Assert.NotNull(TestData.DOI(icd, "LD1", "LLN0", "Mod"));
+            Assert.Equal(2, Log.Split('\n').Length - 1);
+            Assert.Contains("Mod (LN0)  (LLN0)", Log);
         }
 
         // Job 7: a DO of a shared type asks before it is deleted; No gives ExitInfo
