@@ -334,6 +334,8 @@ namespace SCL_Template
                 XmlNode iedNode = IcdShort.SelectSingleNode("/scl:SCL/scl:IED", IcdNsMgr);
                 SetAttrib(iedNode, "name", AName);
                 SetAttrib(iedNode, "desc", ADesc);
+                IED.Name = AName;
+                IED.Desc = ADesc;
 
                 XmlNode comNode = IcdShort.SelectSingleNode("/scl:SCL/scl:Communication/scl:SubNetwork/scl:ConnectedAP", IcdNsMgr);
                 SetAttrib(comNode, "iedName", AName);

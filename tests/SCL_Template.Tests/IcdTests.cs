@@ -32,19 +32,7 @@ namespace SCL_Template.Tests
         [Fact]
         public void Init_WithTwoIeds_ListsBothAndWorksOnTheFirst()
         {
-            string File1 = TestData.Copy("IED1.icd");
-            XmlDocument doc = new XmlDocument();
-            doc.Load(File1);
-            XmlNode ied = doc.DocumentElement["IED"];
-            XmlNode ied2 = ied.CloneNode(true);
-            ied2.Attributes["name"].Value = "IED2";
-            ied2.SelectSingleNode("*/*/*[@inst='LD1']").Attributes["inst"].Value = "LD9";
-            doc.DocumentElement.InsertBefore(ied2, ied);
-            doc.Save(File1);
-
-            UserICD icd = new UserICD();
-            icd.IcdFile = File1;
-            Assert.Equal("", icd.Init());
+            UserICD icd = TestData.TwoIeds();
             Assert.Equal(new[] { "IED2", "IED1" }, icd.MiltiIEDList.ConvertAll(x => x.Name));
             Assert.Equal("IED2", icd.IED.Name);
             Assert.NotNull(icd.FindDevice("LD9"));
@@ -107,11 +95,11 @@ namespace SCL_Template.Tests
                 icd.DataTypeNode.SelectNodes("/scl:DOType/@id", icd.IcdNsMgr).Cast<XmlNode>().Select(x => x.Value));
         }
 
-        // Job 5
+        // Job 5: on a file with two IEDs the paths follow the new name
         [Fact]
         public void IEDRefresh_RenamesTheIedAndTellsSubscribers()
         {
-            UserICD icd = TestData.Icd();
+            UserICD icd = TestData.TwoIeds();
             string Told = null;
             icd.IEDRefreshEvent += Name => Told = Name;
             Assert.Equal("", icd.IEDRefresh("IED9", "Renamed"));
@@ -119,6 +107,9 @@ namespace SCL_Template.Tests
             XmlNode Ied = icd.IcdShort.SelectSingleNode("/scl:SCL/scl:IED", icd.IcdNsMgr);
             Assert.Equal("IED9|Renamed", BaseICD.GetAttrib(Ied, "name") + "|" + BaseICD.GetAttrib(Ied, "desc"));
             Assert.Equal("IED9", BaseICD.GetAttrib(icd.GetCommunication().SelectSingleNode("*/scl:ConnectedAP", icd.IcdNsMgr), "iedName"));
+            Assert.Equal("IED9", icd.IED.Name);
+            Assert.NotNull(icd.FindDevice("LD9"));
+            Assert.Equal("", icd.Save());
         }
 
         // Job 6

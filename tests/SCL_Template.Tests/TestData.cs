@@ -30,9 +30,26 @@ namespace SCL_Template.Tests
             return Loaded(new Template());
         }
 
-        private static T Loaded<T>(T icd) where T : BaseICD
+        /// <summary>
+        /// IED1.icd with a copy of its IED put first, named IED2 and with LD1 renamed LD9.
+        /// </summary>
+        public static UserICD TwoIeds()
         {
-            icd.IcdFile = Copy("IED1.icd");
+            string File1 = Copy("IED1.icd");
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.Load(File1);
+            System.Xml.XmlNode ied = doc.DocumentElement["IED"];
+            System.Xml.XmlNode ied2 = ied.CloneNode(true);
+            ied2.Attributes["name"].Value = "IED2";
+            ied2.SelectSingleNode("*/*/*[@inst='LD1']").Attributes["inst"].Value = "LD9";
+            doc.DocumentElement.InsertBefore(ied2, ied);
+            doc.Save(File1);
+            return Loaded(new UserICD(), File1);
+        }
+
+        private static T Loaded<T>(T icd, string FileName = null) where T : BaseICD
+        {
+            icd.IcdFile = FileName ?? Copy("IED1.icd");
             string Error = icd.Init();
             if (Error != "") throw new Exception(Error);
             return icd;
