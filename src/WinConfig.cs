@@ -293,9 +293,7 @@ namespace SCL_Template
 
             if (xSubs == null || xSubs.Count == 0) return;
             XmlNode xNodeTmp = xSubs[0].ParentNode;
-            // LastChild may be a comment or whitespace rather than a Hitem. Its attributes then
-            // read as empty, so a new item is added.
-            XmlNode lastNode = xNodeTmp.LastChild;
+            XmlNode lastNode = xSubs[xSubs.Count - 1];
 
             string lastWhen = WinConfig.GetAttrib(lastNode, "when");
             string nowWhen = DateTime.Today.ToString("yyyy-MM-dd");
@@ -310,7 +308,7 @@ namespace SCL_Template
                 revision = Convert.ToString(Convert.ToInt16(revision, 10) + 1).PadLeft(2, '0');
                 SetAttrib(xSub, "revision", revision);
                 // Create Hitem
-                XmlNode xHitem = xNodeTmp.LastChild.Clone();
+                XmlNode xHitem = lastNode.Clone();
                 SetAttrib(xHitem, "revision", revision);
                 SetAttrib(xHitem, "when", nowWhen);
                 SetAttrib(xHitem, "who", nowWho);
@@ -331,7 +329,7 @@ namespace SCL_Template
             {
                 Encoding xmlEncoding = null;
                 // if a XmlDeclaration is present, the encoding will be retrieved.
-                if (WcXmlDeclaration != null)
+                if (WcXmlDeclaration != null && WcXmlDeclaration.Encoding != "")
                     xmlEncoding = Encoding.GetEncoding(WcXmlDeclaration.Encoding);
 
                 XmlWriterSettings WrSettings = new XmlWriterSettings();
@@ -341,11 +339,12 @@ namespace SCL_Template
                 WrSettings.NewLineChars = "\n";
                 if (xmlEncoding != null) WrSettings.Encoding = xmlEncoding;
 
-                XmlWriter WrTextWriter = XmlWriter.Create(XmlFile, WrSettings);
-                WcXmlDoc.Save(WrTextWriter);
                 // Must close before reading back, or the file is still locked and not fully
                 // flushed.
-                WrTextWriter.Close();
+                using (XmlWriter WrTextWriter = XmlWriter.Create(XmlFile, WrSettings))
+                {
+                    WcXmlDoc.Save(WrTextWriter);
+                }
                 string strXml;
                 if (xmlEncoding != null)
                     strXml = File.ReadAllText(XmlFile, xmlEncoding);

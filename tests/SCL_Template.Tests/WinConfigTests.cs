@@ -37,6 +37,11 @@ namespace SCL_Template.Tests
             Assert.Contains("<file name=\"icd\">\n<![CDATA[IED1.icd]]>\n\t\t</file>", Text);
             Assert.Equal("", wc.Load());
             Assert.Equal("IED1.icd", wc.GetFile("icd"));
+
+            // a declaration without an encoding
+            File.WriteAllText(wc.XmlFile, Text.Replace(" encoding=\"UTF-8\"", ""));
+            Assert.Equal("", wc.Init());
+            Assert.Equal("", wc.Save());
         }
 
         // Job 22
@@ -87,6 +92,13 @@ namespace SCL_Template.Tests
             wc.RefreshHistory("Other");
             Assert.Equal("03", Attr(wc, "winconfig/Header", "revision"));
             Assert.Equal(3, wc.WcXmlDoc.SelectNodes("winconfig/Header/History/Hitem").Count);
+
+            // a comment after the last item
+            Node(wc, "winconfig/Header/History").AppendChild(wc.WcXmlDoc.CreateComment("end"));
+            wc.RefreshHistory("Other");
+            Assert.Equal(3, wc.WcXmlDoc.SelectNodes("winconfig/Header/History/Hitem").Count);
+            wc.RefreshHistory("Comment");
+            Assert.Equal("04", Attr(wc, "winconfig/Header/History/Hitem[4]", "revision"));
         }
 
         // Job 25
