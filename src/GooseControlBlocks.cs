@@ -572,7 +572,10 @@ namespace SCL_Template
             oGoCB.GSEControl.ParentNode.RemoveChild(oGoCB.GSEControl);
             oGoCB.GSE.ParentNode.RemoveChild(oGoCB.GSE);
 
-            WcGoose.RemoveGSE(oGoCB.ldInst, oGoCB.cbName);
+            if (WcGoose != null)
+            {
+                WcGoose.RemoveGSE(oGoCB.ldInst, oGoCB.cbName);
+            }
             Init(Icd);
             
             RefreshActivate();
@@ -600,9 +603,10 @@ namespace SCL_Template
                 }
                 else // Проверяем перестановку имени на имя другого блока
                 {
-                    // When editing, the block's own entry matches too, so only a second match
-                    // means a conflict.
-                    bDouble = Icd.IcdShort.SelectNodes(GoCB_SELECT, Icd.IcdNsMgr).Count > 1;
+                    // When editing, the block's own entry may match too; any other match means a
+                    // conflict.
+                    foreach (System.Xml.XmlNode xGSE in Icd.IcdShort.SelectNodes(GoCB_SELECT, Icd.IcdNsMgr))
+                    { bDouble = bDouble || (xGSE != xGSE_0); }
                 }
 
                 if (bDouble)
@@ -618,8 +622,12 @@ namespace SCL_Template
                 else // Проверяем перестановку имени на имя другого блока
                 {
                     // Checks data set names across the whole document, unlike the new-block case,
-                    // which looks at the target device only.
-                    bDSdouble = Icd.IcdShort.SelectNodes("//" + DS_SELECT, Icd.IcdNsMgr).Count > 1;
+                    // which looks at the target device only; the block's own data set is skipped.
+                    GoCB oGoCB = new GoCB();
+                    oGoCB.Init(xGSE_0);
+                    FillGoCB(ref oGoCB);
+                    foreach (System.Xml.XmlNode xDS in Icd.IcdShort.SelectNodes("//" + DS_SELECT, Icd.IcdNsMgr))
+                    { bDSdouble = bDSdouble || (xDS != oGoCB.DataSet); }
                 }
 
                 if (bDSdouble)

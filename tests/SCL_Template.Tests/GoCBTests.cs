@@ -130,6 +130,11 @@ namespace SCL_Template.Tests
             Assert.Equal(new[] { "GCB1 [LD0]" }, icd.GoCB.GetGseList());
             Assert.Null(LN0("LD1").SelectSingleNode("scl:GSEControl|scl:DataSet[@name='DS3']", icd.IcdNsMgr));
             Assert.Null(wcg.GetGSE("LD1", "GCB2"));
+
+            // with no WinConfig joined
+            UserICD Alone = TestData.Icd();
+            Alone.GoCB.RemoveGoCB("GCB1 [LD0]");
+            Assert.Empty(Alone.GoCB.GetGseList());
         }
 
         // Job 18
@@ -147,13 +152,10 @@ namespace SCL_Template.Tests
             Assert.True(icd.GoCB.CheckNewNames(ref Doubles, "LD0", "GCB2", "DS3", null));
             Assert.Equal("", Doubles);
 
-            // editing: a block given the data set name of another block of its device
+            // editing: a block given the name and the data set name of another block of its device
             New("LD0", "GCB2", "DS3");
-            GoCB cb = Filled("GCB2 [LD0]");
-            cb.DSName = "DS1";
-            Assert.True(icd.GoCB.SaveGoCB(cb));
-            Assert.False(icd.GoCB.CheckNewNames(ref Doubles, "LD0", "GCB2", "DS1", cb.GSE));
-            Assert.Equal("  DataSet Name - 'DS1'\nfor Device Name 'LD0'", Doubles);
+            Assert.False(icd.GoCB.CheckNewNames(ref Doubles, "LD0", "GCB1", "DS1", Filled("GCB2 [LD0]").GSE));
+            Assert.Equal("  Control Block Name - 'GCB1'\n  DataSet Name - 'DS1'\nfor Device Name 'LD0'", Doubles);
         }
 
         // Job 19: valWTr members are each followed by q, and rows already there are refused
