@@ -860,7 +860,7 @@ namespace SCL_Template
             }
             foreach (string item in DOMandatoryList)
             {
-                if (item == Name) { ItDo_MandatoryDO = true; break; }
+                if (item == Name || item == DOIName) { ItDo_MandatoryDO = true; Name = item; break; }
             }
             if (ItDo_MandatoryDO) return string.Format(SCL_Template.Resources.TemplateResource.CheckDOName_IsMandatory ,Name);
 
@@ -1268,12 +1268,15 @@ namespace SCL_Template
                 {
                     XmlNode SecondReport = xTplLNode.SelectSingleNode("scl:ReportControl[@datSet='" + sSecondDSname + "']",
                     this.IcdNsMgr);
-                    // When the template has no ReportControl for the dataset, SecondReport is null
-                    // and ImportNode throws.
-                    FirstReport = this.IcdShort.ImportNode(SecondReport, true);
-                    // The report block goes right after its dataset, which sits first in the LN
-                    // when it was newly created.
-                    xLN.InsertAfter(FirstReport, FirstDataSet);
+                    // A dataset with no ReportControl in the template, such as a GOOSE dataset,
+                    // gets none.
+                    if (SecondReport != null)
+                    {
+                        FirstReport = this.IcdShort.ImportNode(SecondReport, true);
+                        // The report block goes right after its dataset, which sits first in the LN
+                        // when it was newly created.
+                        xLN.InsertAfter(FirstReport, FirstDataSet);
+                    }
                 }
                 bAdd = true;
             }
@@ -1922,9 +1925,7 @@ namespace SCL_Template
                          this.IcdNsMgr);
                     }
                     catch { }
-                    // SelectNodes returns an empty list rather than null when nothing matches, so
-                    // in that case list[list.Count - 1] indexes -1.
-                    if (list == null)
+                    if (list == null || list.Count == 0)
                     {
                         DataTypeNode.AppendChild(xDst);
                     }

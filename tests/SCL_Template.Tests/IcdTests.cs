@@ -153,6 +153,7 @@ namespace SCL_Template.Tests
             UserICD icd = TestData.Icd();
             XmlNode mod = TestData.DOI(icd, "LD0", "GGIO", "Mod");
             Assert.Equal("The data object Mod is mandatory and cannot be changed", icd.CheckDOName(mod, false, false));
+            Assert.Equal("The data object Mod is mandatory and cannot be changed", icd.CheckDOName(mod, "Mod9", false));
             XmlNode ind1 = TestData.DOI(icd, "LD0", "GGIO", "Ind1");
             Assert.Equal("A data object with this name already exists in the logical node type", icd.CheckDOName(ind1, "Ind2", false));
             Assert.Equal("", icd.CheckDOName(ind1, "Ind9", false));
@@ -182,6 +183,15 @@ namespace SCL_Template.Tests
             Assert.Equal("Ind2", TestData.Type(icd, "scl:LNodeType[@id='GGIO_T']/scl:DO[@name='Ind1']").NextSibling.Attributes["name"].Value);
             Assert.Equal("2", BaseICD.GetAttrib(TestData.LN(icd, "LD1", "GGIO").SelectSingleNode("scl:ReportControl[@datSet='DSG']/scl:RptEnabled", icd.IcdNsMgr), "max"));
             Assert.True(icd.DataSetsHaveDO(TestData.DOI(icd, "LD1", "GGIO", "Ind1")));
+
+            // a template data set with no report block
+            icd.DeleteDO(TestData.DOI(icd, "LD0", "GGIO", "Ind1"), ref Log);
+            XmlNode TplLN = TestData.LN(tpl, "LD1", "GGIO");
+            TplLN.RemoveChild(TplLN.SelectSingleNode("scl:ReportControl", tpl.IcdNsMgr));
+            TplDOI = TestData.DOI(tpl, "LD0", "GGIO", "Ind1");
+            Assert.Equal(2, icd.AddDO(TestData.LN(icd, "LD0", "GGIO"), ref TplDOI, tpl, ref Log));
+            Assert.True(icd.DataSetsHaveDO(TestData.DOI(icd, "LD1", "GGIO", "Ind1")));
+            Assert.Null(TestData.LN(icd, "LD1", "GGIO").SelectSingleNode("scl:ReportControl", icd.IcdNsMgr));
 
             // Mod, the last DO of the type both LN0s share, comes back to both, logged as LN0
             icd.DeleteDO(TestData.DOI(icd, "LD0", "LLN0", "Mod"), ref Log);
