@@ -224,9 +224,10 @@ namespace SCL_Template
         sett.IndentChars = "\t";
         sett.OmitXmlDeclaration = false;
         sett.Encoding = enc;
-        XmlWriter xW = XmlWriter.Create(IcdFile, sett);
-        IcdShort.Save(xW);
-        xW.Close();
+        using(XmlWriter xW = XmlWriter.Create(IcdFile, sett))
+        {
+          IcdShort.Save(xW);
+        }
         string FT = null;
         // Second pass over the written text: " />" becomes "/>" and the declaration reads "UTF-8";
         // any "utf-8" in element text is upper-cased as well.
