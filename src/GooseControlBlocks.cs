@@ -315,27 +315,27 @@ namespace SCL_Template
             // LN0 before ldInst is rewritten on the GSE.
             if (oGoCB.ldInst != oldLDI)
             {
-                System.Xml.XmlNode xOldLN0 = Icd.FindDevice(oGoCB.ldInst);
+                System.Xml.XmlNode xNewDevice = Icd.FindDevice(oGoCB.ldInst);
                 
-                if (xOldLN0 == null)
+                if (xNewDevice == null)
                 { return (false); }
 
-                XmlNode xOldGSEControl = xOldLN0.SelectSingleNode("scl:LN0", Icd.IcdNsMgr);
-                var xOldDataSets = xOldGSEControl.SelectNodes("scl:DataSet", Icd.IcdNsMgr);
+                XmlNode xNewLN0 = xNewDevice.SelectSingleNode("scl:LN0", Icd.IcdNsMgr);
+                var xNewDataSets = xNewLN0.SelectNodes("scl:DataSet", Icd.IcdNsMgr);
 
-                if (xOldDataSets == null)
+                if (xNewDataSets == null)
                 { return (false); }
 
                 XmlNode xOldGSEControlParent = oGoCB.GSEControl.ParentNode;
 
                 XmlNode xRemGSEControl = xOldGSEControlParent.RemoveChild(oGoCB.GSEControl);
-                oGoCB.GSEControl = xOldGSEControl.AppendChild(xRemGSEControl);
+                oGoCB.GSEControl = xNewLN0.AppendChild(xRemGSEControl);
 
                 XmlNode xOldDataSetParent = oGoCB.DataSet.ParentNode;
                 XmlNode xRemDataSet = xOldDataSetParent.RemoveChild(oGoCB.DataSet);
                 // Keeps data sets grouped by placing the moved one after the target device's last
                 // DataSet; an LN0 with no data sets indexes -1 and throws.
-                oGoCB.DataSet = xOldGSEControl.InsertAfter(xRemDataSet, xOldDataSets[xOldDataSets.Count - 1]);
+                oGoCB.DataSet = xNewLN0.InsertAfter(xRemDataSet, xNewDataSets[xNewDataSets.Count - 1]);
             }
             // Change Device Proprety
             Icd.SetAttrib(oGoCB.GSE, "ldInst", oGoCB.ldInst);
@@ -479,7 +479,7 @@ namespace SCL_Template
             {
                 // Picks the lowest suffix from 1 to BlocksMaxCount that is not in use; if all are
                 // taken the last candidate is kept, giving a duplicate address.
-                for (int i = 1; i <= Icd.GoCB.BlocksMaxCount; i++)
+                for (int i = 1; i <= BlocksMaxCount; i++)
                 {
                     Boolean GoFind = false;
                     NewGoCB.MacAddress = CommMac + Convert.ToString(i);
@@ -506,18 +506,16 @@ namespace SCL_Template
             if (xDevice == null)
             { return (false); } // Device in DOM not founded
 
-            // Despite its name, xGSEControl is the LN0 node that holds GSEControl and DataSet
-            // elements.
-            XmlNode xGSEControl = xDevice.SelectSingleNode("scl:LN0", Icd.IcdNsMgr);
+            XmlNode xLN0 = xDevice.SelectSingleNode("scl:LN0", Icd.IcdNsMgr);
             System.Xml.XmlNodeList xDataSets =
-                xGSEControl.SelectNodes("scl:DataSet", Icd.IcdNsMgr);
+                xLN0.SelectNodes("scl:DataSet", Icd.IcdNsMgr);
             if (xDataSets == null)
             { return (false); }
 
             // Creation GSEControl
             System.Xml.XmlNode xNewGSEControl =
                 Icd.IcdShort.CreateElement("GSEControl", Icd.NameSpace);
-            NewGoCB.GSEControl = xGSEControl.AppendChild(xNewGSEControl);
+            NewGoCB.GSEControl = xLN0.AppendChild(xNewGSEControl);
 
             // Filling GSEControl
             Icd.SetAttrib(NewGoCB.GSEControl, "name", NewGoCB.cbName);
@@ -532,7 +530,7 @@ namespace SCL_Template
                 Icd.IcdShort.CreateElement("DataSet", Icd.NameSpace);
             // Requires the device to already have at least one DataSet; with none the index is -1
             // and this throws.
-            NewGoCB.DataSet = xGSEControl.InsertAfter(xNewDataSet, xDataSets[xDataSets.Count - 1]);
+            NewGoCB.DataSet = xLN0.InsertAfter(xNewDataSet, xDataSets[xDataSets.Count - 1]);
             Icd.SetAttrib(NewGoCB.DataSet, "name", NewGoCB.DSName);
             Icd.SetAttrib(NewGoCB.DataSet, "desc", "");
 
@@ -812,9 +810,7 @@ namespace SCL_Template
         /// </summary>
         public void RemoveDOforGOOSE()
         {
-            var xNodeList = GseList;
-
-            foreach (System.Xml.XmlNode xGSE_0 in xNodeList)
+            foreach (System.Xml.XmlNode xGSE_0 in GseList)
             {
                 GoCB oGoCB = new GoCB();
                 oGoCB.Init(xGSE_0);
@@ -828,7 +824,7 @@ namespace SCL_Template
 
                         if (xDSRow.Name != "FCDA") { continue; }
 
-                        GoDSRow GooseDS = Icd.GoCB.GetDSRow(xDSRow);
+                        GoDSRow GooseDS = GetDSRow(xDSRow);
 
                         string DOIsel = "/scl:SCL/scl:IED/scl:AccessPoint/scl:Server/scl:LDevice[@inst='{0}']";
                         if (GooseDS.lnClass == "LLN0")
