@@ -253,7 +253,6 @@ namespace SCL_Template
         public void ReadGenSettings(ref GoGen_params GS)
         {
             GS.Init();
-            XmlNode xGOOSE_Node = xGOOSE.DocumentElement;
             XmlNode xTimeStrategy = SelectSingleNode(xGOOSE, PathTimeStrategy);
             if (xTimeStrategy != null)
             {
@@ -647,9 +646,6 @@ namespace SCL_Template
         {
             IsChange = true;
             XmlNode xGSE = GetGSE(ldInst, cbName);
-            string Attribld = "ldInst";
-            string AttribCb = "cbName";
-            string AttrbActivate = NameAttrib_activate;
             string ldInst_old = "";
             string cbName_old = "";
             bool Activate_old = true;
@@ -663,19 +659,19 @@ namespace SCL_Template
             }
             else
             {
-                ldInst_old = BaseICD.GetAttrib(xGSE, Attribld);
-                cbName_old = BaseICD.GetAttrib(xGSE, AttribCb);
+                ldInst_old = BaseICD.GetAttrib(xGSE, "ldInst");
+                cbName_old = BaseICD.GetAttrib(xGSE, "cbName");
                 // Activate is stored as "1" or "0"; any other text reads as false.
-                Activate_old = GetAttrib_Bool(xGSE, AttrbActivate);
+                Activate_old = GetAttrib_Bool(xGSE, NameAttrib_activate);
             }
             // When the entry exists, attributes are rewritten only if something changed, but
             // IsChange was already set on entry, so the method marks the document changed either
             // way.
             if ((Activate_old != Activate) || (ldInst_old != ldInst) || (cbName_old != cbName))
             {
-                BaseICD.SetAttrib2(xGOOSE, xGSE, Attribld, ldInst);
-                BaseICD.SetAttrib2(xGOOSE, xGSE, AttribCb, cbName);
-                SetAttrib(xGSE, AttrbActivate, Activate);
+                BaseICD.SetAttrib2(xGOOSE, xGSE, "ldInst", ldInst);
+                BaseICD.SetAttrib2(xGOOSE, xGSE, "cbName", cbName);
+                SetAttrib(xGSE, NameAttrib_activate, Activate);
                 IsChange = true;
             }
             return xGSE;
@@ -756,7 +752,7 @@ namespace SCL_Template
         }
         public bool GetAttrib_Bool(XmlNode x, String sAttribName)
         {
-            return BaseICD.GetAttrib(x, sAttribName).Trim() == "1" ? true : false;
+            return BaseICD.GetAttrib(x, sAttribName).Trim() == "1";
         }
         public float GetAttrib_Single(XmlNode x, String sAttribName)
         {
@@ -828,7 +824,7 @@ namespace SCL_Template
         /// </summary>
         private XmlNode SelectSingleNode(XmlNode xParentNode, string Path)
         {
-            XmlNode xNode = null; ;
+            XmlNode xNode = null;
             try
             {
                 xNode = xParentNode.SelectSingleNode(Path);
