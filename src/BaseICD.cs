@@ -235,7 +235,7 @@ namespace SCL_Template
             try
             {
                 // A missing node, attribute collection or attribute all give an empty string.
-                sValue = Convert.ToString(xn.Attributes[an].Value);
+                sValue = xn.Attributes[an].Value;
             }
             catch { }
             return sValue;
@@ -894,9 +894,9 @@ namespace SCL_Template
         /// Аннулирование з'вязків
         /// </summary>
         /// <param name="xDO">Кандидат на перейменування або видалення</param>
-        /// <param name="TODO"></param>
+        /// <param name="Operation"></param>
         /// <returns></returns>
-        public string CheckLNCount(XmlNode xDO, string TODO, bool ShowDialog)
+        public string CheckLNCount(XmlNode xDO, string Operation, bool ShowDialog)
         {
             string lnClass = BaseICD.GetAttrib(xDO.ParentNode, "lnClass");
             string lnType = BaseICD.GetAttrib(xDO.ParentNode, "lnType");
@@ -920,21 +920,21 @@ namespace SCL_Template
             if (LNs != null && LNs.Count > 1)
             {
                 string info = "";
-                if (TODO == "rename")
+                if (Operation == "rename")
                     info = SCL_Template.Resources.TemplateResource.CheckDOName_RenameList_1;
-                else if (TODO == "restore")
+                else if (Operation == "restore")
                     info = SCL_Template.Resources.TemplateResource.CheckDOName_AddList_1;
-                else if (TODO == "delete")
+                else if (Operation == "delete")
                     info = SCL_Template.Resources.TemplateResource.CheckDOName_DelList1;
                 foreach (XmlNode LN in LNs)
                 {
                     info = info + "\n" + BaseICD.Device_NameForView(LN.ParentNode) + "\\" + BaseICD.LN_NameForView(LN);
                 }
-                if (TODO == "rename")
+                if (Operation == "rename")
                     info = info + "\n" + SCL_Template.Resources.TemplateResource.CheckDOName_RenameList_2;
-                else if (TODO == "restore")
+                else if (Operation == "restore")
                     info = info + "\n" + SCL_Template.Resources.TemplateResource.CheckDOName_AddList_2;
-                else if (TODO == "delete")
+                else if (Operation == "delete")
                     info = info + "\n" + SCL_Template.Resources.TemplateResource.CheckDOName_DelList2;
                 // ExitInfo tells the caller the user declined; the dialog is shown only when
                 // ShowDialog is set.
@@ -943,11 +943,11 @@ namespace SCL_Template
             else if (LNs != null && LNs.Count == 1)
             {
                 // A rename with only one LN of the type needs no confirmation.
-                if (TODO == "rename") return "";
+                if (Operation == "rename") return "";
                 string info = "";
-                if (TODO == "restore")
+                if (Operation == "restore")
                     info = SCL_Template.Resources.TemplateResource.Dlg_DO_Add;
-                else if (TODO == "delete")
+                else if (Operation == "delete")
                     info = Resources.TemplateResource.Dlg_DO_Remove;
                 if (ShowDialog && !ShowYesNo(info)) return ExitInfo;
             }
@@ -1100,17 +1100,17 @@ namespace SCL_Template
             }
         }
 
-        private void ClearEdition(XmlNode xIED, string sRevision, string sVersion)
+        private void ClearEdition(XmlNode xNode, string sRevision, string sVersion)
         {
-            XmlAttribute revision = (XmlAttribute)xIED.Attributes.GetNamedItem(sRevision);
-            XmlAttribute version = (XmlAttribute)xIED.Attributes.GetNamedItem(sVersion);
+            XmlAttribute revision = (XmlAttribute)xNode.Attributes.GetNamedItem(sRevision);
+            XmlAttribute version = (XmlAttribute)xNode.Attributes.GetNamedItem(sVersion);
             if (version != null)
             {
-                xIED.Attributes.Remove(version);
+                xNode.Attributes.Remove(version);
             }
             if (revision != null)
             {
-                xIED.Attributes.Remove(revision);
+                xNode.Attributes.Remove(revision);
             }
         }
 
@@ -1329,9 +1329,7 @@ namespace SCL_Template
             // whether a predecessor exists before using GetAttribute and SetValue methods.
             // In the case of the XmlNode API, attempting to get and set node properties that do not exist,
             // such as the PreviousSibling node or a namespace node, raises an exception.
-            XPathNavigator nav = IcdShort.CreateNavigator();
-            XPathNavigator iter = nav;
-            XPathNodeIterator LNodes = iter.Select(this.Path_LDevice + "/" + sLn + "[@lnType='" + LnType
+            XPathNodeIterator LNodes = IcdShort.CreateNavigator().Select(this.Path_LDevice + "/" + sLn + "[@lnType='" + LnType
                 + "' and @lnClass='" + LnClass + "']"
                 , this.IcdNsMgr);
             // Every LN of the same lnType and lnClass is renamed, because the DO name lives in
@@ -1676,12 +1674,12 @@ namespace SCL_Template
                 }
                 catch { }
 
-                string DAType_1 = GetAttrib(daNode, "bType");
+                string daBType = GetAttrib(daNode, "bType");
                 string daType = GetAttrib(daNode, "type");
                 // An Enum, or a DA without a type, takes its bType straight from the DA.
-                if ((DAType_1 == "Enum") || (daType == ""))
+                if ((daBType == "Enum") || (daType == ""))
                 {
-                    bType = DAType_1;
+                    bType = daBType;
                 }
                 else
                 {
@@ -1799,7 +1797,7 @@ namespace SCL_Template
                 {
                     // A DOType qualifies when it has at least one ST or MX DA; the fc of the first
                     // such DA is reported.
-                    xDA = xDoType.SelectSingleNode("scl:DA[@fc='ST' or @fc='MX']", this.IcdNsMgr); ;
+                    xDA = xDoType.SelectSingleNode("scl:DA[@fc='ST' or @fc='MX']", this.IcdNsMgr);
                 }
                 catch
                 { }

@@ -1,4 +1,3 @@
-using System;
 using System.Xml;
 
 namespace SCL_Template
@@ -54,27 +53,27 @@ namespace SCL_Template
             XmlAttributeCollection col = IedNode.Attributes;
             try
             {
-                Name = Convert.ToString(col["name"].Value);
+                Name = col["name"].Value;
             }
             catch { }
             try
             {
-                Desc = Convert.ToString(col["desc"].Value);
+                Desc = col["desc"].Value;
             }
             catch { }
             try
             {
-                Version = Convert.ToString(col["configVersion"].Value);
+                Version = col["configVersion"].Value;
             }
             catch { }
             try
             {
-                Type = Convert.ToString(col["type"].Value);
+                Type = col["type"].Value;
             }
             catch { }
             try
             {
-                Manufacter = Convert.ToString(col["manufacturer"].Value);
+                Manufacter = col["manufacturer"].Value;
             }
             catch { }
         }

@@ -228,10 +228,9 @@ namespace SCL_Template
         {
           IcdShort.Save(xW);
         }
-        string FT = null;
         // Second pass over the written text: " />" becomes "/>" and the declaration reads "UTF-8";
         // any "utf-8" in element text is upper-cased as well.
-        FT = File.ReadAllText(IcdFile, enc);
+        string FT = File.ReadAllText(IcdFile, enc);
         FT = FT.Replace(" />", "/>");
         FT = FT.Replace("utf-8", "UTF-8");
         File.WriteAllText(IcdFile, FT, enc);
