@@ -376,24 +376,24 @@ namespace SCL_Template
     private void BuildCommunication(UserICD ClientDoc, XmlNode xRemoteServer)
     {
       string NODENAME = "Communication";
-      XmlNode xCom_Src1 = ClientDoc.GetCommunication();
-      XmlNode xCom_src2 = SelectSingleNode(xRemoteServer, NODENAME);
-      if (xCom_src2 == null)
+      XmlNode xClientCom = ClientDoc.GetCommunication();
+      XmlNode xRemoteCom = SelectSingleNode(xRemoteServer, NODENAME);
+      if (xRemoteCom == null)
       {
-        xCom_src2 = xCli850.CreateElement(NODENAME);
-        xRemoteServer.PrependChild(xCom_src2);
+        xRemoteCom = xCli850.CreateElement(NODENAME);
+        xRemoteServer.PrependChild(xRemoteCom);
       }
       else
       {
-        xCom_src2.RemoveAll();
+        xRemoteCom.RemoveAll();
       }
       NODENAME = "SubNetwork";
       XmlNode xSubNetWork = xCli850.CreateElement(NODENAME);
       // A missing client SubNetwork leaves an empty element and nulls the later lookups without an
       // exception.
-      XmlNode xSubNetWork_src = ClientDoc.SelectSingleNode(xCom_Src1, "scl:" + NODENAME);
+      XmlNode xSubNetWork_src = ClientDoc.SelectSingleNode(xClientCom, "scl:" + NODENAME);
       if (xSubNetWork_src != null) CopyAttributes(xSubNetWork_src, xSubNetWork);
-      xCom_src2.AppendChild(xSubNetWork);
+      xRemoteCom.AppendChild(xSubNetWork);
 
 
       NODENAME = "ConnectedAP";

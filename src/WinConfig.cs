@@ -124,7 +124,7 @@ namespace SCL_Template
             string val = "";
             try
             {
-                val = Convert.ToString(xn.Attributes[an].Value);
+                val = xn.Attributes[an].Value;
             }
             catch { }
             return val;
@@ -243,10 +243,10 @@ namespace SCL_Template
             {
                 if (xNCli850 == null)
                 {
-                    XmlNodeList xSubee = WcXmlDoc.SelectNodes("winconfig/protocol", WcNsMgr);
+                    XmlNodeList xProtocols = WcXmlDoc.SelectNodes("winconfig/protocol", WcNsMgr);
                     // When there are no protocol nodes, Count - 1 is -1, the indexer returns null,
                     // and the null check below reports it.
-                    xExtNode = xSubee[xSubee.Count - 1];
+                    xExtNode = xProtocols[xProtocols.Count - 1];
                 }
                 else
                 {
@@ -292,7 +292,7 @@ namespace SCL_Template
             catch { }
 
             if (xSubs == null || xSubs.Count == 0) return;
-            XmlNode xNodeTmp = xSubs[0].ParentNode;
+            XmlNode xHistory = xSubs[0].ParentNode;
             XmlNode lastNode = xSubs[xSubs.Count - 1];
 
             string lastWhen = WinConfig.GetAttrib(lastNode, "when");
@@ -313,7 +313,7 @@ namespace SCL_Template
                 SetAttrib(xHitem, "when", nowWhen);
                 SetAttrib(xHitem, "who", nowWho);
                 SetAttrib(xHitem, "what", what);
-                xNodeTmp.AppendChild(xHitem);
+                xHistory.AppendChild(xHitem);
             }
         }
 
