@@ -8,7 +8,6 @@ namespace SCL_Template.Tests
 {
     public class Cli850Tests
     {
-        // Jobs 28 and 29
         [Fact]
         public void Cli850_WithoutSection_UsesTheDefault_AndCreateCli850WritesIt()
         {
@@ -36,7 +35,7 @@ namespace SCL_Template.Tests
             Assert.Equal(new[] { true, false, false, false, false, false, false }, new[] { Using, Yltc, Interpret, InvPhi, InvCos, Freq, UsedPhi });
         }
 
-        // Jobs 12 and 30: the MMXU server built from the client ICD's MMXU node, then the old-style settings
+        // The MMXU server built from the client ICD's MMXU node, then the old-style settings
         [Fact]
         public void Mmxu_BuiltFromTheClientIcd()
         {
@@ -66,7 +65,6 @@ namespace SCL_Template.Tests
             Assert.Equal("IED7|127.0.0.2|IED7LD0|MMXU1.Hz|0.1", string.Join("|", Ied, Ip, Domain, F, FScale));
         }
 
-        // Job 31
         [Fact]
         public void Yltc_BuiltFromTheClientIcd_KeepsTheOriginator()
         {

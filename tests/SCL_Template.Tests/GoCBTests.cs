@@ -43,7 +43,6 @@ namespace SCL_Template.Tests
             return TestData.LN(icd, LdInst, "LLN0");
         }
 
-        // Job 13
         [Fact]
         public void GseList_NamesAndFindsTheBlocks()
         {
@@ -55,7 +54,6 @@ namespace SCL_Template.Tests
             Assert.Equal(0, icd.GoCB.GetGseListForDevice("LD1").Count);
         }
 
-        // Job 14
         [Fact]
         public void FillGoCB_ReadsAddressesControlAndDataSet()
         {
@@ -72,7 +70,6 @@ namespace SCL_Template.Tests
             Assert.False(icd.GoCB.FillGoCB(ref cb));
         }
 
-        // Job 15
         [Fact]
         public void CreateGoCB_AddsGseControlDataSetAndWinConfigEntry()
         {
@@ -86,7 +83,7 @@ namespace SCL_Template.Tests
             Assert.Null(icd.GetServices().SelectSingleNode("scl:GOOSE", icd.IcdNsMgr));
         }
 
-        // Job 15: the first block brings the Services entries; a block takes the lowest free MAC address
+        // The first block brings the Services entries; a block takes the lowest free MAC address
         [Fact]
         public void CreateGoCB_FirstBlockAddsServices_AndTakesTheLowestFreeMac()
         {
@@ -99,7 +96,7 @@ namespace SCL_Template.Tests
             Assert.Equal(1, icd.GetServices().SelectNodes("scl:GOOSE", icd.IcdNsMgr).Count);
         }
 
-        // Job 16: names, address, activate flag, and the move of GSEControl and DataSet to another LDevice
+        // Names, address, activate flag, and the move of GSEControl and DataSet to another LDevice
         [Fact]
         public void SaveGoCB_RenamesAndMovesTheBlock()
         {
@@ -121,7 +118,6 @@ namespace SCL_Template.Tests
             Assert.False(wcg.ReadActivate());
         }
 
-        // Job 17
         [Fact]
         public void RemoveGoCB_RemovesItsNodesAndWinConfigEntry()
         {
@@ -137,7 +133,6 @@ namespace SCL_Template.Tests
             Assert.Empty(Alone.GoCB.GetGseList());
         }
 
-        // Job 18
         [Fact]
         public void CheckNewNames_ReportsTakenBlockAndDataSetNames()
         {
@@ -158,7 +153,7 @@ namespace SCL_Template.Tests
             Assert.Equal("  Control Block Name - 'GCB1'\n  DataSet Name - 'DS1'\nfor Device Name 'LD0'", Doubles);
         }
 
-        // Job 19: valWTr members are each followed by q, and rows already there are refused
+        // The valWTr members are each followed by q, and rows already there are refused
         [Fact]
         public void DataSetRows_AreListedAddedAndCleared()
         {
@@ -183,7 +178,6 @@ namespace SCL_Template.Tests
             Assert.Equal(cb.DataSet.FirstChild.OuterXml, cb.DataSet.LastChild.OuterXml);
         }
 
-        // Job 20
         [Fact]
         public void RefreshActivate_FollowsBlocksAndSubscribers()
         {

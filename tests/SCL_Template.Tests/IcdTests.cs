@@ -9,7 +9,6 @@ namespace SCL_Template.Tests
 {
     public class IcdTests
     {
-        // Job 1
         [Fact]
         public void Init_ReadsHeaderDevicesAndGooseBlocks_AndReportsFileErrors()
         {
@@ -28,7 +27,7 @@ namespace SCL_Template.Tests
             Assert.Contains("none.icd", missing.Init());
         }
 
-        // Job 1: with several IEDs the paths follow the first one
+        // With several IEDs the paths follow the first one
         [Fact]
         public void Init_WithTwoIeds_ListsBothAndWorksOnTheFirst()
         {
@@ -39,7 +38,6 @@ namespace SCL_Template.Tests
             Assert.Null(icd.FindDevice("LD1"));
         }
 
-        // Job 2
         [Fact]
         public void New_FromTemplate_KeepsTheFirstDeviceAndItsFirstLNs()
         {
@@ -57,7 +55,7 @@ namespace SCL_Template.Tests
             Assert.DoesNotContain("inst=\"LD1\"", File.ReadAllText(NewFile));
         }
 
-        // Job 3: the saved file has the self-GOOSE marker, no FCDA of a deleted DOI in a GOOSE data set, and fresh limits
+        // The saved file has the self-GOOSE marker, no FCDA of a deleted DOI in a GOOSE data set, and fresh limits
         [Fact]
         public void Save_MarksSelfGoose_DropsDeadGooseFcdas_AndCountsServices()
         {
@@ -82,7 +80,6 @@ namespace SCL_Template.Tests
             Assert.Equal("ICD file is not defined", new UserICD().Save());
         }
 
-        // Job 4
         [Fact]
         public void RemoveTypes_DropsTypesNoDeviceUses()
         {
@@ -95,7 +92,7 @@ namespace SCL_Template.Tests
                 icd.DataTypeNode.SelectNodes("/scl:DOType/@id", icd.IcdNsMgr).Cast<XmlNode>().Select(x => x.Value));
         }
 
-        // Job 5: on a file with two IEDs the paths follow the new name
+        // On a file with two IEDs the paths follow the new name
         [Fact]
         public void IEDRefresh_RenamesTheIedAndTellsSubscribers()
         {
@@ -112,7 +109,6 @@ namespace SCL_Template.Tests
             Assert.Equal("", icd.Save());
         }
 
-        // Job 6
         [Fact]
         public void Edition_SetsAndClearsTheVersionAttributes()
         {
@@ -130,7 +126,6 @@ namespace SCL_Template.Tests
             Assert.Null(Ied.Attributes["originalSclRevision"]);
         }
 
-        // Job 9
         [Fact]
         public void DaiValues_AreReadSetCreatedAndDeleted()
         {
@@ -146,7 +141,6 @@ namespace SCL_Template.Tests
             Assert.Equal("", icd.GetDAIVal_for_DOI(pos, "sboTimeout"));
         }
 
-        // Job 7
         [Fact]
         public void CheckRenameDeleteAddDO_WorkOnEveryLNOfTheSharedType()
         {
@@ -203,7 +197,7 @@ namespace SCL_Template.Tests
             Assert.Contains("Mod (LN0)  (LLN0)", Log);
         }
 
-        // Job 7: a DO of a shared type asks before it is deleted; No gives ExitInfo
+        // A DO of a shared type asks before it is deleted; No gives ExitInfo
         [Fact]
         public void CheckDOName_ForSharedType_AsksAndHonoursNo()
         {
@@ -218,7 +212,6 @@ namespace SCL_Template.Tests
             Assert.Equal("The data object is not found in the data type templates",
                 icd.CheckDOName(icd.IcdShort.CreateElement("DOI", icd.NameSpace), false, false));
         }
-        // Job 8
         [Fact]
         public void ControlModels_PickTypesOfTheSameCdcByTheirServices()
         {
@@ -240,7 +233,6 @@ namespace SCL_Template.Tests
             Assert.Equal("operate-many", icd.Enum_SboClass().LastChild.InnerText);
         }
 
-        // Job 10
         [Fact]
         public void LGOStoGoSub_AddsRenumbersAndRemovesLgosNodes()
         {
@@ -262,7 +254,6 @@ namespace SCL_Template.Tests
             Assert.NotNull(icd.DeviceList[0].SelectSingleNode("scl:LN[@lnClass='LGOS' and @inst='1']", icd.IcdNsMgr));
         }
 
-        // Job 11
         [Fact]
         public void GooseObjectDescriptions_ComeFromTheReferenceTypesAndTheIcd()
         {

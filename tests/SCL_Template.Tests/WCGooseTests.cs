@@ -7,7 +7,6 @@ namespace SCL_Template.Tests
 {
     public class WCGooseTests
     {
-        // Job 32
         [Fact]
         public void Goose_WithoutSection_UsesTheDefault_AndSetGooseWritesIt()
         {
@@ -33,7 +32,6 @@ namespace SCL_Template.Tests
             Assert.True(new WCGOOSE(saved).ReadActivate());
         }
 
-        // Job 33
         [Fact]
         public void GenSettings_AreSavedAndReadBack()
         {
@@ -50,7 +48,6 @@ namespace SCL_Template.Tests
                 Assert.Equal(Field.GetValue(Saved), Field.GetValue(Read));
         }
 
-        // Job 34
         [Fact]
         public void Subscribers_AreAddedReadSavedAndRemoved()
         {
@@ -81,7 +78,6 @@ namespace SCL_Template.Tests
             Assert.Null(wcg.GetGooseIncoming().FirstChild);
         }
 
-        // Job 35
         [Fact]
         public void Objects_AreNumberedAddedReadSavedAndRemoved()
         {
@@ -118,7 +114,6 @@ namespace SCL_Template.Tests
             Assert.Equal(1, wcg.CalcNextNumber(xSub));
         }
 
-        // Job 36
         [Fact]
         public void GseEntries_AreSetFoundAndRemoved()
         {

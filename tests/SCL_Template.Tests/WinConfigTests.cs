@@ -19,7 +19,6 @@ namespace SCL_Template.Tests
             return WinConfig.GetAttrib(Node(wc, Path), Name);
         }
 
-        // Job 21
         [Fact]
         public void InitAndSave_ReportErrorsAndWriteTheExpectedLayout()
         {
@@ -44,7 +43,6 @@ namespace SCL_Template.Tests
             Assert.Equal("", wc.Save());
         }
 
-        // Job 22
         [Fact]
         public void Files_AreReadReplacedAndAdded()
         {
@@ -57,7 +55,7 @@ namespace SCL_Template.Tests
             Assert.Equal(2, wc.WcXmlDoc.SelectNodes("winconfig/includes/file").Count);
         }
 
-        // Job 23: writing a section twice leaves one, in its place; a file without the IEC61850 protocol is refused
+        // Writing a section twice leaves one, in its place; a file without the IEC61850 protocol is refused
         [Fact]
         public void GooseAndCli850Sections_AreReplacedNotDuplicated()
         {
@@ -78,7 +76,7 @@ namespace SCL_Template.Tests
             Assert.StartsWith("XML-file has error in structure", wc.SetGoose(wcg.xGOOSE.DocumentElement));
         }
 
-        // Job 24: one item a day and text, with the next revision
+        // One item a day and text, with the next revision
         [Fact]
         public void RefreshHistory_AddsOneItemForEachNewText()
         {
@@ -101,7 +99,6 @@ namespace SCL_Template.Tests
             Assert.Equal("04", Attr(wc, "winconfig/Header/History/Hitem[4]", "revision"));
         }
 
-        // Job 25
         [Fact]
         public void BoardIcdAndSoftware_AreSetAndRead()
         {
@@ -116,7 +113,7 @@ namespace SCL_Template.Tests
             Assert.False(wc.SetIcd("IED1.icd", "IED1", ""));
         }
 
-        // Job 26: disabled devices are not active; ids follow the order of the devices
+        // Disabled devices are not active; ids follow the order of the devices
         [Fact]
         public void Devices_AreAddedNumberedEnabledAndListed()
         {
@@ -137,7 +134,6 @@ namespace SCL_Template.Tests
             Assert.Equal(new[] { "B:", "A:" }, wc.GetActiveDevice_List().Select(x => WinConfig.GetAttrib(x, "dev_id")));
         }
 
-        // Job 27
         [Fact]
         public void SetParams_WriteTheParameterFileIntoWinConfig()
         {
@@ -177,7 +173,7 @@ namespace SCL_Template.Tests
             Assert.Empty(wc.Params.LastError);
         }
 
-        // Job 27: a GOOSElight set leaves the channels alone; a set that failed to load writes empty values
+        // A GOOSElight set leaves the channels alone; a set that failed to load writes empty values
         [Fact]
         public void SetParams_ForGooseLightOrAMissingFile()
         {
